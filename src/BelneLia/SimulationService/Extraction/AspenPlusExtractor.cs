@@ -1,4 +1,4 @@
-using Belnelia.AspenCxs;
+using BelneLia.AspenCxs;
 using BelneLia.ATUOM;
 using BelneLia.ATUOM.Models;
 using BelneLia.AspenPlus.SummaryFile;

@@ -108,7 +108,7 @@ namespace BelneLia.SimulationService.Extraction.Input
                     if (paramsStarted || !string.IsNullOrEmpty(line.Trim())) // Remove empty lines before input header.
                     {
                         paramsStarted = true;
-                        output.AppendLine(line);
+                        output.Append(line).Append("\r\n");
                     }
 
             }

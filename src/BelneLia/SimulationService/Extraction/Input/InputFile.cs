@@ -233,9 +233,9 @@ namespace BelneLia.SimulationService.Extraction.Input
                     }
                     else if (newParagraph.Class == "ENDHIERARCHY")
                     {
-                        // Removing "name." assumes each closing name matches a layer appended by
+                        // Removing ".name" assumes each closing name matches a layer appended by
                         // an earlier HIERARCHY.
-                        hierarchyInfo.Replace(newParagraph.Content + ".", string.Empty); // Should always succeed by definition.
+                        hierarchyInfo.Replace("." + newParagraph.Content, string.Empty); // Should always succeed by definition.
                     }
                     paragraphLines.Clear();
                 }
