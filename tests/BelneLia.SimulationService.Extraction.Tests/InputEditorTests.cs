@@ -17,7 +17,7 @@ namespace BelneLia.SimulationService.Extraction.Tests
         private static InputEditor Identified()
         {
             var editor = new InputEditor();
-            editor.IdentifyVariablesThroughContrast(new[] { Value(B1Temp, "123.5"), Value(B2Pres, "7.25") },
+            editor.IdentifyVariablesThroughContrast(new[] { Value(B1Temp, "123.4999"), Value(B2Pres, "7.25") },
                 DataPath("editor/contrast1.inp"), DataPath("editor/contrast2.inp"), DataPath("editor/edit.inp"));
             return editor;
         }

@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using AspenPlusExtraction.InputParsing.InputData;
 using BelneLia.SimulationService.Extraction.Input;
 using Xunit;
@@ -60,6 +62,39 @@ namespace BelneLia.SimulationService.Extraction.Tests
             Assert.Equal("PARAM TEMP=40. PRES=1.", inner.Content.Trim());
             Assert.Equal(string.Empty, input.Paragraphs.Last().HierarchyInfo);
             Assert.Equal("CALCULATOR", input.Paragraphs.Last().Class);
+        }
+
+        [Fact]
+        public void ParsesSectionHierarchiesNestedLayersAndContinuedLines()
+        {
+            var input = new InputFile(DataPath("sections.inp"));
+
+            InputHierarchy main = input.MainFlowsheet;
+            InputHierarchy h1 = Assert.Single(main.Hierarchies);
+            Assert.Equal("S4", h1.Connections["S3"]);
+            InputStream s3 = Assert.Single(main.GetAllFlowsheetBlocks().Single(b => b.Name == "B2").OutputStreams);
+            Assert.Same(s3, Assert.Single(h1.InputStreams));
+            Assert.Same(s3, h1.Streams.Single(s => s.Name == "S4").Input);
+
+            string raw = input.RawFileContents;
+            Assert.All(input.Paragraphs, p => Assert.Equal(p.RawContent.TrimEnd(), raw.Substring(p.Bounds.Beginning, p.Bounds.End - p.Bounds.Beginning)));
+            Assert.Equal("SUBSTREAM MIXED TEMP=25. PRES=2.", input.Paragraphs.Single(p => p.CompleteName == "STREAM F1").Content.Trim());
+            Assert.Equal(".H1.H", input.Paragraphs.Single(p => p.CompleteName == "BLOCK B4 HEATER").HierarchyInfo);
+            Assert.Equal(".H1", input.Paragraphs.Single(p => p.CompleteName == "BLOCK B3 HEATER").HierarchyInfo);
+        }
+
+        [Fact]
+        public async Task ReadsAFileWithoutUnitsEndingInAContinuationAndReleasesIt()
+        {
+            string path = TempFile(".inp", "FLOWSHEET\n    BLOCK B1 IN=F1 OUT=S2 &\n");
+            var reading = Task.Run(() => new InputFile(path));
+            Assert.Same(reading, await Task.WhenAny(reading, Task.Delay(TimeSpan.FromSeconds(5))));
+            InputFile input = await reading;
+
+            Assert.Equal(new[] { "S2" }, Assert.Single(input.MainFlowsheet.Blocks).OutputStreams.Select(s => s.Name));
+            Assert.Equal("UNITLESS", input.GetDefinedUnitForPhysicalType("DIMENSIONLES"));
+            input.Close();
+            File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
         }
 
         [Theory]

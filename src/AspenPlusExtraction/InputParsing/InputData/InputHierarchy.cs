@@ -211,11 +211,12 @@ namespace AspenPlusExtraction.InputParsing.InputData
             break;
           case "HIERARCHY":
             token = parser.GetToken();
-            inputHierarchy = AddHierarchy(token);
+            // A hierarchy declared in a section belongs to the section's parent, as its streams do.
+            inputHierarchy = (sectionParent ?? this).AddHierarchy(token);
             // A hierarchy may be followed by any number of CONNECT lines, one port mapping each.
             while ((token = parser.PeekToken()).Equals("CONNECT"))
             {
-              FillBlockConnectivity(parser.GetLine(true), inputHierarchy);
+              FillBlockConnectivity(parser.GetLine(true), inputHierarchy, sectionParent);
             }
             break;
           default:

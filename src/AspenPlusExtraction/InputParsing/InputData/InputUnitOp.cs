@@ -30,6 +30,7 @@ namespace AspenPlusExtraction.InputParsing.InputData
     {
       RawInputDefinition = unitOpDefinition;
       Values.Clear();
+      SpecialValues.Clear();
       var valuesArray = unitOpDefinition.Split(new[] { " " }, StringSplitOptions.RemoveEmptyEntries);
       for (int i = 0; i < valuesArray.Length; i++)
       {

@@ -29,7 +29,11 @@ namespace BelneLia.SimulationService.Extraction
 
             // ReadLine already skips blank lines, so a false here means the file held no non-blank
             // line at all.
-            if (!ReadLine()) throw new FileNotFoundException("Specified file is empty", fileName);
+            if (!ReadLine())
+            {
+                sr.Close();
+                throw new FileNotFoundException("Specified file is empty", fileName);
+            }
         }
 
         internal void Close()
@@ -191,9 +195,11 @@ namespace BelneLia.SimulationService.Extraction
                     isThereMoreLines = ReadLine();
                 if (!isThereMoreLines)
                     break;
-                // Any quote ends the token here, so a doubled quote inside quoted text is not kept
-                // as one character.
-                if (lineArray[curCharNumber] == '"')
+                // A doubled quote inside quoted text is kept as one character; any other quote ends
+                // the token.
+                if (lineArray[curCharNumber] == '"' && curCharNumber + 1 < numChars && lineArray[curCharNumber + 1] == '"')
+                    curCharNumber++;
+                else if (lineArray[curCharNumber] == '"')
                 {
                     tokenBuilder.Append('"');
                     curCharNumber++; //skip the second one
@@ -219,14 +225,15 @@ namespace BelneLia.SimulationService.Extraction
         public string GetLine(bool concatenateIfTruncated = false)
         {
             var result = new StringBuilder(PeekLine());
-            ReadLine();
+            bool isThereMoreLines = ReadLine();
             // A trailing '&' marks a line continued on the next one; it is removed and the next
-            // trimmed line is appended directly.
+            // trimmed line is appended directly, unless the file ends there.
             while (concatenateIfTruncated && result[result.Length - 1] == '&')
             {
                 result.Remove(result.Length - 1, 1);
+                if (!isThereMoreLines) break;
                 result.Append(PeekLine());
-                ReadLine();
+                isThereMoreLines = ReadLine();
             }
             return result.ToString();
         }

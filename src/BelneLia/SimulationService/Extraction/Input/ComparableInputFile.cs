@@ -84,8 +84,8 @@ namespace BelneLia.SimulationService.Extraction.Input
             return true;
         }
         /// <summary>
-        /// Returns the last non-delimiter index in the given direction; at a file edge it stops one
-        /// step short of the edge.
+        /// Returns the last non-delimiter index in the given direction, or the file edge when no
+        /// delimiter comes before it.
         /// </summary>
         private int FindDelimiterExclusive(int startingIndex, int direction)
         {
@@ -94,7 +94,7 @@ namespace BelneLia.SimulationService.Extraction.Input
             {
                 currentIndex += direction;
             }
-            return currentIndex - direction;
+            return ValueDelimiters.Contains(FileContents[currentIndex]) ? currentIndex - direction : currentIndex;
         }
         private string ReadFile(string filePath)
         {

@@ -96,10 +96,10 @@ namespace BelneLia.SimulationService.Extraction.Input
                     bool identified = false;
                     foreach (EditableInputVariable unidentifiedVar in UnidentifiedVariables)
                     {
-                        // Float equality within epsilon; the first unidentified variable with that
-                        // value claims the fragment, so two variables with the same value are
-                        // matched in list order.
-                        if (Math.Abs(unidentifiedVar.NumericValue - frag1Float) <= float.Epsilon)
+                        // Equality within a relative 1e-4, as the contrast file may write the value
+                        // rounded; the first unidentified variable with that value claims the
+                        // fragment, so two variables with the same value are matched in list order.
+                        if (Math.Abs(unidentifiedVar.NumericValue - frag1Float) <= 1e-4 * Math.Abs(frag1Float))
                         {
                             unidentifiedVar.BoundsInfo = bounds;
                             unidentifiedVar.BaseStringValue = frag2;
@@ -173,8 +173,8 @@ namespace BelneLia.SimulationService.Extraction.Input
             foreach(string fragment in fragments)
             {
                 // The block's first line serves as the key to find the same block in the edit
-                // input; the block must contain a line break.
-                string firstLine = fragment.Substring(0, fragment.IndexOf('\n'));
+                // input.
+                string firstLine = fragment.Split('\n')[0];
                 int fragmentBeginning = editTempBuilder.ToString().IndexOf(firstLine);
                 if (fragmentBeginning != -1 )
                 {
@@ -187,7 +187,7 @@ namespace BelneLia.SimulationService.Extraction.Input
                 }
                 else
                 {
-                    throw new InputFileException($"Could not find changed fragment \"{fragment}\" in exported partial input file.", editInputFile.FileContents);
+                    throw new InputFileException($"Could not find changed fragment \"{fragment}\" in exported partial input file.", editInputFile.FilePath);
                 }
             }
             PartialEditableInputTemplate = editTempBuilder.ToString().Trim();
@@ -198,7 +198,7 @@ namespace BelneLia.SimulationService.Extraction.Input
                 while (index + direction >= 0 && index + direction < text.Length)
                 {
                     // Assumes CRLF line endings; an empty line shows up as "\r\n\r\n".
-                    if (text[index] == '\r' && (index + 2 >= text.Length || text.Substring(index, 4) == "\r\n\r\n"))
+                    if (text[index] == '\r' && (index + 2 >= text.Length || string.CompareOrdinal(text, index, "\r\n\r\n", 0, 4) == 0))
                         return direction == -1 ? index + 4 : index - 1;
                     index += direction;
                 }

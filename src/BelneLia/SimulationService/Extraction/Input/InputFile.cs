@@ -73,6 +73,7 @@ namespace BelneLia.SimulationService.Extraction.Input
             // of the file.
             Parser = new FileParser(filePath);
             ParseInputDefinitions();
+            Parser.Close();
             Parser = new FileParser(filePath);
             ParseSimulationStructure();
             // ReadInputFile reads the file on its own, independent of Parser.
@@ -95,7 +96,7 @@ namespace BelneLia.SimulationService.Extraction.Input
         public string GetDefinedUnitForPhysicalType(string physicalType)
         {
             // Units declared in IN-UNITS override the unit set column.
-            if (CustomUnits.ContainsKey(physicalType))
+            if (CustomUnits != null && CustomUnits.ContainsKey(physicalType))
             {
                 return CustomUnits[physicalType];
             }
@@ -178,6 +179,7 @@ namespace BelneLia.SimulationService.Extraction.Input
             List<string> paragraphLines = new List<string>();
             bool paragraphStarted = false;
             int emptyLineCount = 0;
+            int paragraphBeginning = 0, paragraphEnd = 0;
             foreach (string line in File.ReadLines(FilePath))
             {
                 fileContents.AppendLine(line);
@@ -201,7 +203,12 @@ namespace BelneLia.SimulationService.Extraction.Input
                             RemoveEmptyLinesAtTheEnd();
                             FinishParagraph();
                         }
+                        // Bounds are taken where the lines are read, so the same text elsewhere in
+                        // the file can't move them.
+                        if (!paragraphStarted)
+                            paragraphBeginning = fileContents.Length - Environment.NewLine.Length - line.Length;
                         paragraphStarted = true;
+                        paragraphEnd = fileContents.Length - Environment.NewLine.Length;
                         emptyLineCount = 0;
                     }
 
@@ -217,11 +224,6 @@ namespace BelneLia.SimulationService.Extraction.Input
             {
                 if (paragraphLines.Count > 0)
                 {
-                    string content = fileContents.ToString();
-                    // Locates the paragraph by text search, so identical lines earlier in the file
-                    // give the earlier position.
-                    int paragraphBeginning = content.IndexOf(paragraphLines.First());
-                    int paragraphEnd = content.LastIndexOf(paragraphLines.Last()) + paragraphLines.Last().Length;
                     InputParagraph newParagraph = new InputParagraph(paragraphLines, paragraphBeginning, paragraphEnd, hierarchyInfo.ToString());
                     Paragraphs.Add(newParagraph);
 
@@ -233,9 +235,10 @@ namespace BelneLia.SimulationService.Extraction.Input
                     }
                     else if (newParagraph.Class == "ENDHIERARCHY")
                     {
-                        // Removing ".name" assumes each closing name matches a layer appended by
-                        // an earlier HIERARCHY.
-                        hierarchyInfo.Replace("." + newParagraph.Content, string.Empty); // Should always succeed by definition.
+                        // Removing the last ".name" assumes each closing name matches the innermost
+                        // layer appended by an earlier HIERARCHY.
+                        string layer = "." + newParagraph.Content;
+                        hierarchyInfo.Remove(hierarchyInfo.ToString().LastIndexOf(layer), layer.Length); // Should always succeed by definition.
                     }
                     paragraphLines.Clear();
                 }

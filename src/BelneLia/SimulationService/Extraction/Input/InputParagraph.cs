@@ -126,9 +126,9 @@ namespace BelneLia.SimulationService.Extraction.Input
                 var trimmedLine = line.Trim();
                 if (trimmedLine.EndsWith("&"))
                 {
-                    // This drops the ampersand and the character before it, so "A B &" becomes "A
-                    // B"; a line that is exactly "&" throws here.
-                    builder.Append(trimmedLine.Substring(0, trimmedLine.Length - 2));
+                    // This drops only the ampersand, so "A B &" becomes "A B " and the next line
+                    // stays a separate token.
+                    builder.Append(trimmedLine.Substring(0, trimmedLine.Length - 1));
                     continue;
                 }
 
