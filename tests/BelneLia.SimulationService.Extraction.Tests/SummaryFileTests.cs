@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Threading.Tasks;
 using BelneLia.AspenPlus.SummaryFile;
 using Xunit;
 using static BelneLia.SimulationService.Extraction.Tests.InputFileTests;
@@ -32,6 +34,30 @@ namespace BelneLia.SimulationService.Extraction.Tests
             Assert.True(currency.IsSpecial);
             Assert.Equal("DOLLAR", currency.SpecialValue);
             Assert.Empty(summary.FindDSets("BLOCK|HEATER|B1"));
+        }
+
+        [Fact]
+        public async Task ParsesListsClosedOnAnyTokenVectorsGroupsAndSpecialValues()
+        {
+            string path = TempFile(".sum", "MMSUMMARY\nPSET (1 9001 MYPROP K)\n" +
+                "IDSET A (PROPERTIES) (2 *2 <2>)\nIDSET B (PROPERTIES) (3 *2 <1>)\nIDSET S (STREAMS) (S1 S2)\nIDSET VEC (PROPERTIES) ( ? 9001 *2 )\n" +
+                "LSET A (%A)\nLSET VEC (%VEC)\nLSET NEST (%A (%B %A))\nLSET GROUP (%A & (%S ) %B)\n" +
+                "DSET BLOCK HEATER B1 RESULTS @A (300 <1>)\nDSET BLOCK HEATER B2 RESULTS @NEST (300 <1> 2 <1> 310 <1> )\n" +
+                "DSET BLOCK HEATER B3 RESULTS @GROUP (300 <1> 310 <1> 2 <1> )\nDSET PROFILE B1 TEMP @VEC (3 1. 2. 3. )\nDSET COMPSTAT @X ( 5)\n" +
+                "DSET PROPERTIES REGRESSION PCES FRED @X (R1 P1 1. 2.)\nDSET PROPERTIES REGRESSION PCES FRED R1 @X (P1 C1 3.)\n");
+            var parsing = Task.Run(() => SummaryFileDoc.ParseFile(path));
+            Assert.Same(parsing, await Task.WhenAny(parsing, Task.Delay(TimeSpan.FromSeconds(5))));
+            SummaryFileDoc summary = await parsing;
+
+            DSet nested = summary.DataSets.Single(d => d.DSetPath == "BLOCK|HEATER|B2|RESULTS");
+            Assert.Equal(new[] { "TEMP", "PRES", "TEMP" }, nested.Values.Select(v => v.PropertyName));
+            Assert.Equal(310.0, nested.Values[2].RealValue);
+            DSet grouped = summary.DataSets.Single(d => d.DSetPath == "BLOCK|HEATER|B3|RESULTS");
+            Assert.Equal(new[] { "S1 TEMP", "S2 TEMP", "PRES" }, grouped.Values.Select(v => string.Join(" ", v.Labels.Labels.Select(l => l.IsProperty ? l.PropertyName : l.Label))));
+            Assert.Equal(new[] { "1.", "2.", "3." }, summary.DataSets.Single(d => d.DSetPath == "PROFILE|B1|TEMP").VectorValues);
+            Assert.Equal(5, summary.DataSets.Single(d => d.DSetPath == "COMPSTAT").SpecialValue);
+            Assert.Single(summary.DataSets, d => d.DSetPath.StartsWith("PROPERTIES|REGRESSION"));
+            Assert.Contains(summary.Messages, m => m.Contains("Duplicate DSET/LSET path: PROPERTIES|REGRESSION|PCES|FRED|R1|P1|C1"));
         }
 
         [Theory]

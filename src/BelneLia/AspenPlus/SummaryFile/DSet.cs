@@ -487,12 +487,9 @@ namespace BelneLia.AspenPlus.SummaryFile
                             if (tokenToProcess2.EndsWith(")"))
                             {
                                 tokenToProcess2 = token.Substring(0, tokenToProcess2.Length - 1);
-                                // A unit token that is just ")" on the last label means the list
-                                // has already closed, so no further token is read.
-                                if ((tokenToProcess2.Length == 0) && (i == lset.Labels.Count - 1))
-                                {
-                                    foundEnd = true;
-                                }
+                                // A unit token ending in ")" means the list has already closed, so
+                                // no further token is read.
+                                foundEnd = true;
                             }
                             if (tokenToProcess2.StartsWith("<") && tokenToProcess2.EndsWith(">"))
                             {
@@ -573,6 +570,8 @@ namespace BelneLia.AspenPlus.SummaryFile
                             token = parser.GetToken();
                         }
                         _values.Add(dv);
+                        if (foundEnd)
+                            break;
                     }
                     if (!token.EndsWith(")"))
                     {
@@ -716,8 +715,8 @@ namespace BelneLia.AspenPlus.SummaryFile
 
             // Get the first token
             token = parser.GetToken();
-            // A value wrapped in parentheses in a single token, such as "(5)", is handled here,
-            // because the loop below never runs when the token ends with ")".
+            // A value wrapped in parentheses in a single token, such as "(5)", is handled here
+            // first.
             if (token.Contains("(") && token.Contains(")"))
             {
                 string value = token.Replace("(", "").Replace(")", "");
@@ -738,9 +737,9 @@ namespace BelneLia.AspenPlus.SummaryFile
                 }
             }
 
-            // Every token up to the closing ")" is scanned, so the last value that is not an
-            // integer wins.
-            while (!token.EndsWith(")"))
+            // Every token up to and including the closing ")" is scanned, so the last value that
+            // is not an integer wins.
+            while (true)
             {
                 string value = token.Replace("(", "").Replace(")", "");
                 if ((value.Length > 0) && !int.TryParse(value, out _specialInteger))
@@ -756,6 +755,8 @@ namespace BelneLia.AspenPlus.SummaryFile
                     }
                 }
 
+                if (token.EndsWith(")"))
+                    break;
                 // Get the next token...
                 token = parser.GetToken();
             }
@@ -792,13 +793,13 @@ namespace BelneLia.AspenPlus.SummaryFile
                 else
                 {
                     _vector.Add(value);
-                    // If the last element arrives without ")", one extra token is read here, and
-                    // the foundEnd check below then keeps reading until it finds ")".
+                    // If the last element arrives without ")", one extra token is read here; when
+                    // it is not the ")", the foundEnd check below keeps reading until it finds ")".
                     if (i == (_vectorLength - 1))
                     {
                         // We really shouldn't get in this condition, but if we do we
                         // need to just get the next token so we are in sync
-                        parser.GetToken();
+                        foundEnd = parser.GetToken().EndsWith(")");
                     }
                 }
             }

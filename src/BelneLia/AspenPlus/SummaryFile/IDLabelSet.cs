@@ -69,13 +69,13 @@ namespace BelneLia.AspenPlus.SummaryFile
             get
             {
                 var buffer = new StringBuilder();
-                // Requires a property label; when _propertyIndex is -1 this indexer throws.
-                var prop = _labels[_propertyIndex];
-                if ((prop.DataType == SummaryDataType.Real) && (prop.Units > 0))
+                // Without a property label only the other labels are described.
+                var prop = Property;
+                if ((prop != null) && (prop.DataType == SummaryDataType.Real) && (prop.Units > 0))
                 {
                     buffer.Append(string.Format("{0}[{1}]<{2}> :", prop.PropertyName, prop.DataType, prop.Units));
                 }
-                else
+                else if (prop != null)
                 {
                     buffer.Append(string.Format("{0}[{1}] :", prop.PropertyName, prop.DataType));
                 }

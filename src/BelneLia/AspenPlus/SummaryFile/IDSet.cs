@@ -141,6 +141,8 @@ namespace BelneLia.AspenPlus.SummaryFile
                 {
                     // "?" marks a vector IDSET and takes no column.
                     _isVector = true;
+                    if (moreValues)
+                        token = parser.GetToken();
                 }
                 else if (token == ",")
                 {

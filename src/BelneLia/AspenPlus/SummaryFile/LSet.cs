@@ -72,8 +72,8 @@ namespace BelneLia.AspenPlus.SummaryFile
                         continue;
                     }
                     // A token ending in "))" closes this list and an outer one, so a ")" is pushed
-                    // back for the caller's loop.
-                    if (token[token.Length - 2] == ')')  // token is "..)" - done, back up
+                    // back for the caller's loop; an IDSET reference before it is handled below.
+                    if (token[token.Length - 2] == ')' && !token.StartsWith("%"))  // token is "..)" - done, back up
                     {
                         theLabels.Append(currentList);
                         parser.InsertToken(")");
@@ -98,6 +98,7 @@ namespace BelneLia.AspenPlus.SummaryFile
                         LabelSet subList = ParseList(parser, token);
                         if (currentList != null)
                             currentList.Combine(subList);
+                        combineNext = false;
                     }
                     token = parser.GetToken();
                     continue;

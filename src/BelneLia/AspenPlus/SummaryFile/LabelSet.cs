@@ -108,13 +108,10 @@ namespace BelneLia.AspenPlus.SummaryFile
                     foreach (var labelToAdd in toAdd.Labels)
                     {
                         newSet.AddLabel(labelToAdd);
-                        // The existing labels are added again for every incoming label, so an
-                        // incoming set of 2 labels and an existing set of 3 labels give 2 + 2×3 =
-                        // 8 labels.
-                        foreach (var existingLabel in set.Labels)
-                        {
-                            newSet.AddLabel(existingLabel);
-                        }
+                    }
+                    foreach (var existingLabel in set.Labels)
+                    {
+                        newSet.AddLabel(existingLabel);
                     }
                     newSets.Add(newSet);
                 }

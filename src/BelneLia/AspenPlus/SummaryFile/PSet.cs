@@ -14,7 +14,7 @@ namespace BelneLia.AspenPlus.SummaryFile
 
         /// <summary>
         /// Reads "(count" followed by count triples of number, name and units. The closing
-        /// parenthesis is then consumed.
+        /// parenthesis is then consumed, unless it came attached to the last units.
         /// </summary>
         internal static SortedList<int, PSet> Parse(SummaryFileDoc parentFile)
         {
@@ -34,10 +34,13 @@ namespace BelneLia.AspenPlus.SummaryFile
                 int number = int.Parse(token);
                 string name = parser.GetToken();
                 string units = parser.GetToken();
-                // This tests the number token, not the units token, so the closing parenthesis is
-                // usually still read after the loop.
-                if (token.EndsWith(")"))
+                // A closing parenthesis attached to the last units token ends the list here, so
+                // none is read after the loop.
+                if (units.EndsWith(")"))
+                {
                     moreTokens = true;
+                    units = units.Substring(0, units.Length - 1);
+                }
                 PSet newPS = new PSet(number, name, units);
                 // For a duplicate number, the last entry wins rather than throwing.
                 if (theList.ContainsKey(number))     // should never be true

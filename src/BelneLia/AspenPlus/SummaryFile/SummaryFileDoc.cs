@@ -83,8 +83,9 @@ namespace BelneLia.AspenPlus.SummaryFile
                         IList<string> dsetIDs = dset.DSetIDs;
                         IDictionary<string, object> tree = _dsetTree;
                         // Walks or creates one dictionary level for every path element except the
-                        // last, which becomes the leaf key.
-                        for (int i = 0; i < dsetIDs.Count - 1; i++)
+                        // last, which becomes the leaf key; a path running through a stored data set
+                        // is reported like a duplicate.
+                        for (int i = 0; i < dsetIDs.Count - 1 && tree != null; i++)
                         {
                             string dsetID = dsetIDs[i];
                             if (!tree.ContainsKey(dsetID))
@@ -97,7 +98,7 @@ namespace BelneLia.AspenPlus.SummaryFile
                                 tree = tree[dsetID] as Dictionary<string, object>;
                         }
                         string name = dsetIDs[dsetIDs.Count - 1];
-                        if (!tree.ContainsKey(name))
+                        if (tree != null && !tree.ContainsKey(name))
                         {
                             tree.Add(name, dset);
                             _dsetList.Add(dset);
