@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using BelneLia.SimulationService.Entities;
 using Xunit;
@@ -39,10 +40,11 @@ namespace BelneLia.SimulationService.Extraction.Tests
         }
 
         [Fact]
-        public void MissingFileFailsOnExtraction()
+        public void MissingFileFailsOnOpening()
         {
-            var extractor = new AdsExtractor(DataPath("missing.ads"));
-            Assert.Throws<ArgumentOutOfRangeException>(() => extractor.GetAsSimulationCase);
+            Assert.Throws<FileNotFoundException>(() => new AdsExtractor(DataPath("missing.ads")));
+            var extractor = new AdsExtractor(DataPath("results.ads"));
+            Assert.Throws<FileNotFoundException>(() => extractor.ImportADSFile(DataPath("missing.ads")));
         }
 
         [Theory]

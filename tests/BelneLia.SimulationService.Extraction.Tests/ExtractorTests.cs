@@ -74,6 +74,17 @@ namespace BelneLia.SimulationService.Extraction.Tests
             var values = Extractor().ExtractVariablesValues(summary, DataPath("results.ads"), listed);
 
             Assert.Equal(new[] { "B1.B_TEMP=80", "H1.B3.QCALC=358.2688449412439", "B2.Stages.2.Temp=88" }, values.Select(v => $"{v.FullName}={v.Value}"));
+            // Values are written in invariant form, so a culture with "." as group separator reads them the same.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(values.Select(v => v.Value), Extractor().ExtractVariablesValues(summary, DataPath("results.ads"), listed).Select(v => v.Value));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
             Assert.Equal(19, Extractor().ExtractVariablesValues(summary, DataPath("results.ads"), new List<VariableDefinition>()).Count);
         }
 

@@ -32,8 +32,7 @@ namespace BelneLia.SimulationService.Extraction
         #region Public Methods
 
         /// <summary>
-        /// Open failures are swallowed, so the object can exist with an empty Root;
-        /// GetAsSimulationCase then fails on Root[0].
+        /// Open failures are thrown to the caller, here and from ImportADSFile.
         /// </summary>
         public AdsExtractor(string path)
         {
@@ -66,12 +65,7 @@ namespace BelneLia.SimulationService.Extraction
         {
             Root.Clear();
 
-            try
-            {
-                // Any exception leaves iAdbTop as it was, which is null for a new extractor.
-                iAdbTop = AdbTop.OpenCreate(path, false, true);
-            }
-            catch (Exception) { }
+            iAdbTop = AdbTop.OpenCreate(path, false, true);
 
             if (iAdbTop != null)
             {

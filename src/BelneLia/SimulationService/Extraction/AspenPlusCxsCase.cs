@@ -243,13 +243,16 @@ namespace BelneLia.SimulationService.Extraction
                     if ((cxe.InnerException as COMException) != null)
                     {
                         // COM errors with this one code are swallowed and the loop moves on to the
-                        // next variable. Any other COM failure closes the case and rethrows.
+                        // next variable. Any other COM failure closes the case and rethrows; other
+                        // failures are rethrown.
                         if ((cxe.InnerException as COMException).ErrorCode != -2147176445)
                         {
                             CloseCxsCase();
                             throw;
                         }
                     }
+                    else
+                        throw;
                 }
             }
         }
@@ -277,17 +280,18 @@ namespace BelneLia.SimulationService.Extraction
             CxsCase.CaseFilePath = filePath;
 
             CxsCase.OpenCase();
+            isCxsCaseOpen = true;
             // The application-name check rejects files that CXS opened with a different
-            // application.
+            // application; the case is closed before the error is thrown.
             if (!CxsCase.IsConnected || CxsCase.ApplicationName.ToUpper() != "ASPEN PLUS")
             {
+                CloseCxsCase();
                 throw new AspenPlusCxsException($"Couldn't load A+ base case {filePath} with CXS.");
             }
 
             FilePath = filePath;
             // RunId is the file name without its extension, so "C:\\x\\Base.bkp" gives "Base".
             RunId = Path.GetFileNameWithoutExtension(FilePath);
-            isCxsCaseOpen = true;
         }
 
         private void ThrowIfCxsCaseClosed()
@@ -342,11 +346,11 @@ namespace BelneLia.SimulationService.Extraction
                         {
                             IsLoggingError = false;
                         }
-                        else
+                        else if (!messageText.StartsWith("**  ERROR"))
                         {
-                            // This relies on an error having been added first. IsLoggingError is
-                            // only set right after an Add, and it is reset at the start of each
-                            // run.
+                            // A new error marker starts its own error below. This relies on an
+                            // error having been added first. IsLoggingError is only set right
+                            // after an Add, and it is reset at the start of each run.
                             ExecutionErrors[ExecutionErrors.Count - 1] += " " + messageText;
                         }
                     }
