@@ -83,8 +83,8 @@ namespace BelneLia.AspenPlus.SummaryFile
                         IList<string> dsetIDs = dset.DSetIDs;
                         IDictionary<string, object> tree = _dsetTree;
                         // Walks or creates one dictionary level for every path element except the
-                        // last, which becomes the leaf key; a path running through a stored data set
-                        // is reported like a duplicate.
+                        // last, which becomes the leaf key; a path running through a stored data
+                        // set is reported like a duplicate.
                         for (int i = 0; i < dsetIDs.Count - 1 && tree != null; i++)
                         {
                             string dsetID = dsetIDs[i];

@@ -515,9 +515,9 @@ namespace BelneLia.SimulationService.Extraction
             if (String.IsNullOrEmpty(physicalType))
                 return false;
 
-            // The current culture is tried first, without group separators, and the invariant culture
-            // second, so a value already written by this class still parses under a comma-decimal
-            // culture whose group separator is ".".
+            // The current culture is tried first, without group separators, and the invariant
+            // culture second, so a value already written by this class still parses under a
+            // comma-decimal culture whose group separator is ".".
             if (!Double.TryParse(value, NumberStyles.Float, CultureInfo.CurrentCulture, out double numericVal) &&
                !Double.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out numericVal))
                 return false;
