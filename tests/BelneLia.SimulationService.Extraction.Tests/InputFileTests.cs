@@ -20,6 +20,14 @@ namespace BelneLia.SimulationService.Extraction.Tests
             return path;
         }
 
+        /// <summary>Runs a parse and fails the test where it doesn't end within five seconds.</summary>
+        internal static async Task<T> Within5Seconds<T>(Func<T> parse)
+        {
+            var parsing = Task.Run(parse);
+            Assert.Same(parsing, await Task.WhenAny(parsing, Task.Delay(TimeSpan.FromSeconds(5))));
+            return await parsing;
+        }
+
         [Fact]
         public void ParsesDefinitionsFlowsheetAndParagraphs()
         {
@@ -87,9 +95,7 @@ namespace BelneLia.SimulationService.Extraction.Tests
         public async Task ReadsAFileWithoutUnitsEndingInAContinuationAndReleasesIt()
         {
             string path = TempFile(".inp", "FLOWSHEET\n    BLOCK B1 IN=F1 OUT=S2 &\n");
-            var reading = Task.Run(() => new InputFile(path));
-            Assert.Same(reading, await Task.WhenAny(reading, Task.Delay(TimeSpan.FromSeconds(5))));
-            InputFile input = await reading;
+            InputFile input = await Within5Seconds(() => new InputFile(path));
 
             Assert.Equal(new[] { "S2" }, Assert.Single(input.MainFlowsheet.Blocks).OutputStreams.Select(s => s.Name));
             Assert.Equal("UNITLESS", input.GetDefinedUnitForPhysicalType("DIMENSIONLES"));

@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using System.Threading.Tasks;
 using BelneLia.AspenPlus.SummaryFile;
@@ -45,9 +44,7 @@ namespace BelneLia.SimulationService.Extraction.Tests
                 "DSET BLOCK HEATER B1 RESULTS @A (300 <1>)\nDSET BLOCK HEATER B2 RESULTS @NEST (300 <1> 2 <1> 310 <1> )\n" +
                 "DSET BLOCK HEATER B3 RESULTS @GROUP (300 <1> 310 <1> 2 <1> )\nDSET PROFILE B1 TEMP @VEC (3 1. 2. 3. )\nDSET COMPSTAT @X ( 5)\n" +
                 "DSET PROPERTIES REGRESSION PCES FRED @X (R1 P1 1. 2.)\nDSET PROPERTIES REGRESSION PCES FRED R1 @X (P1 C1 3.)\n");
-            var parsing = Task.Run(() => SummaryFileDoc.ParseFile(path));
-            Assert.Same(parsing, await Task.WhenAny(parsing, Task.Delay(TimeSpan.FromSeconds(5))));
-            SummaryFileDoc summary = await parsing;
+            SummaryFileDoc summary = await Within5Seconds(() => SummaryFileDoc.ParseFile(path));
 
             DSet nested = summary.DataSets.Single(d => d.DSetPath == "BLOCK|HEATER|B2|RESULTS");
             Assert.Equal(new[] { "TEMP", "PRES", "TEMP" }, nested.Values.Select(v => v.PropertyName));
