@@ -47,18 +47,18 @@ namespace BelneLia.SimulationService.Extraction
         /// </summary>
         public SimulationCase CustomExtractSimulationCase(IEnumerable<string> customExtractVariables)
         {
-            CustomExtractPathNavigator metorier = null;
+            CustomExtractPathNavigator pathNavigator = null;
             if (customExtractVariables != null)
             {
                 if (customExtractVariables.Any())
                 {
-                    metorier = new CustomExtractPathNavigator(customExtractVariables);
+                    pathNavigator = new CustomExtractPathNavigator(customExtractVariables);
                 }
                 else
                     return null;
             }
 
-            return ConvertImportedToSimResults(metorier);
+            return ConvertImportedToSimResults(pathNavigator);
         }
 
         public void ImportADSFile(string path)
