@@ -483,18 +483,18 @@ namespace BelneLia.AspenPlus.SummaryFile
                             dv.UnitRow = property.Units;
                             dv.UnitType = _parentFile.UnitType(property.Units);
                             token = parser.GetToken();
-                            var tokenToProcess2 = token;
-                            if (tokenToProcess2.EndsWith(")"))
+                            var unitToken = token;
+                            if (unitToken.EndsWith(")"))
                             {
-                                tokenToProcess2 = token.Substring(0, tokenToProcess2.Length - 1);
+                                unitToken = token.Substring(0, unitToken.Length - 1);
                                 // A unit token ending in ")" means the list has already closed, so
                                 // no further token is read.
                                 foundEnd = true;
                             }
-                            if (tokenToProcess2.StartsWith("<") && tokenToProcess2.EndsWith(">"))
+                            if (unitToken.StartsWith("<") && unitToken.EndsWith(">"))
                             {
-                                var unitClose = tokenToProcess2.IndexOf('>');
-                                unitColumn = int.Parse(tokenToProcess2.Substring(1, unitClose - 1));
+                                var unitClose = unitToken.IndexOf('>');
+                                unitColumn = int.Parse(unitToken.Substring(1, unitClose - 1));
                                 // Unit row 22 with column 0 is treated as column 2.
                                 if ((unitColumn == 0) && (dv.UnitRow == 22))
                                 {

@@ -20,10 +20,9 @@ namespace BelneLia.AspenPlus.SummaryFile
         /// <summary>
         ///     Parses the text of the file to define an IDSET
         /// </summary>
-        internal IDSet(SummaryFileDoc file)
+        internal IDSet(SummaryFileDoc parentFile)
         {
             _isVector = false;
-            var parentFile = file;
             var parser = parentFile.Parser;
             _id = parser.GetToken();
             // A leading "%" is stripped from the ID and reported as a message.
@@ -170,30 +169,30 @@ namespace BelneLia.AspenPlus.SummaryFile
                         // "<n>" unit token.
                         var label = new IDLabel(parentFile.PropertyName(properties));  // Hacky
                         token = parentFile.Parser.GetToken();
-                        var tt = token;
+                        var typeCode = token;
                         if (token.EndsWith(")"))
                         {
-                            tt = token.Replace(")", "");
+                            typeCode = token.Replace(")", "");
                         }
-                        if (tt == "*1")
+                        if (typeCode == "*1")
                         {
                             label.DataType = SummaryDataType.Integer;
                         }
-                        else if (tt == "*2")
+                        else if (typeCode == "*2")
                         {
                             label.DataType = SummaryDataType.Real;
                         }
-                        else if (tt == "*5")
+                        else if (typeCode == "*5")
                         {
                             label.DataType = SummaryDataType.String;
                         }
-                        else if (tt == "*6")
+                        else if (typeCode == "*6")
                         {
                             label.DataType = SummaryDataType.LongString;
                         }
                         else
                         {
-                            throw new SummaryFileSyntaxException(parser.LineNumber, "IDSET contains unknown data type \"" + tt + "\"");
+                            throw new SummaryFileSyntaxException(parser.LineNumber, "IDSET contains unknown data type \"" + typeCode + "\"");
                         }
                         // Need to look ahead for the units...
                         if (!token.EndsWith(")"))

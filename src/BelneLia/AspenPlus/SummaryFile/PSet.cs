@@ -27,7 +27,7 @@ namespace BelneLia.AspenPlus.SummaryFile
             if (token.Length == 0)
                 token = parser.GetToken();
             int count = int.Parse(token);
-            bool moreTokens = false;
+            bool foundEnd = false;
             for (int i = 0; i < count; i++)
             {
                 token = parser.GetToken();
@@ -38,7 +38,7 @@ namespace BelneLia.AspenPlus.SummaryFile
                 // none is read after the loop.
                 if (units.EndsWith(")"))
                 {
-                    moreTokens = true;
+                    foundEnd = true;
                     units = units.Substring(0, units.Length - 1);
                 }
                 PSet newPS = new PSet(number, name, units);
@@ -48,7 +48,7 @@ namespace BelneLia.AspenPlus.SummaryFile
                 else
                     theList.Add(number, newPS);
             }
-            if (!moreTokens)
+            if (!foundEnd)
                 parser.GetToken();
             return theList;
         }
