@@ -50,7 +50,7 @@ namespace BelneLia.SimulationService.Extraction.Input
         /// </summary>
         public bool TryGetNextFragment(out string fragment, out FragmentBounds bounds)
         {
-            if (TryGetNextChar(out char currChar))
+            if (TryGetNextChar(out _))
             {
                 bounds = GetCurrentFragmentBounds();
                 fragment = FileContents.Substring(bounds.Beginning, bounds.End - bounds.Beginning + 1);
@@ -63,8 +63,7 @@ namespace BelneLia.SimulationService.Extraction.Input
         }
         private bool TryGetNextChar(out char nextChar)
         {
-            char? currChar;
-            currChar = null;
+            char? currChar = null;
             while (CurrentPos < FileContents.Length)
             {
                 var testChar = FileContents[CurrentPos];

@@ -132,18 +132,18 @@ namespace BelneLia.SimulationService.Extraction.Input
             IdentifiedVariables.Sort((o, t) => o.BoundsInfo.Beginning - t.BoundsInfo.Beginning);
             int displacement = 0;
             int tempNumber = 0;
-            foreach (EditableInputVariable var in IdentifiedVariables)
+            foreach (EditableInputVariable variable in IdentifiedVariables)
             {
-                FragmentBounds varBounds = var.BoundsInfo;
+                FragmentBounds varBounds = variable.BoundsInfo;
                 // Earlier replacements change the text length; e.g. swapping "12.5" (4 chars) for
                 // "{0}" (3 chars) moves every later fragment 1 to the left.
                 varBounds.Beginning += displacement;
-                inputTempBuilder.Remove(varBounds.Beginning, var.BaseStringValue.Length);
+                inputTempBuilder.Remove(varBounds.Beginning, variable.BaseStringValue.Length);
                 // Doubled braces yield literal braces, so the placeholder reads {0}, {1}, ... for
                 // string.Format.
                 string id = $"{{{tempNumber++}}}";
                 inputTempBuilder.Insert(varBounds.Beginning, id);
-                displacement += id.Length - var.BaseStringValue.Length;
+                displacement += id.Length - variable.BaseStringValue.Length;
             }
             FullEditableInputTemplate = inputTempBuilder.ToString();
 
