@@ -177,7 +177,7 @@ namespace BelneLia.SimulationService.Extraction
                 isThereMoreLines = ReadLine();
             } while (isThereMoreLines && lineArray[0] == ' ');
 
-            return content.ToString(); ;
+            return content.ToString();
         }
 
         /// <summary>
